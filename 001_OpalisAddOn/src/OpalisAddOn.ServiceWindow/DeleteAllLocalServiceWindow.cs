@@ -1,0 +1,51 @@
+using System.Management;
+using Opalis.QuickIntegrationKit;
+using smsclictr.automation;
+
+namespace OpalisAddOn.ServiceWindow
+{
+    [OpalisObject("DeleteAllLocalServiceWindows", Description = "Delelete all Service Windows defined in a local policy...")]
+    public class DeleteAllLocalServiceWindow
+    {
+        // Input properties
+        [OpalisInput]
+        public string TargetComputer { set { targetComputer = value; } }
+        [OpalisInput(Optional = true)]
+        public string UserName { set { userName = value; } }
+        [OpalisInput(Optional = true, PasswordProtected = true)]
+        public string Password { set { password = value; } }
+
+        private string targetComputer;
+        private string userName;
+        private string password;
+        private string serviceWindowGUID;
+
+        [OpalisMethod]
+        public void Invoke()
+        {   // Create Connection to SCCM Client
+            SMSClient sccmClient; 
+            if (string.IsNullOrEmpty(userName))
+            {
+                sccmClient = new SMSClient(targetComputer);
+            }
+            else
+            {
+                sccmClient = new SMSClient(targetComputer, userName, password);
+            }
+
+            // Create WMI querry and execute on Client to return all local service windows.
+
+            WMIProvider sccmWMIClient = new WMIProvider(sccmClient.Connection.mScope.Clone());
+            sccmWMIClient.mScope.Path.NamespacePath = @"ROOT\ccm\Policy\Machine\RequestedConfig";
+            ManagementObjectCollection searchResults = sccmWMIClient.ExecuteQuery("SELECT * FROM CCM_ServiceWindow WHERE PolicySource = 'Local'");
+
+
+            // Loop through the results and delete each service window
+            foreach (ManagementObject sql_results in searchResults)
+            {
+                sql_results.Delete();
+            }
+        }
+
+    }
+}
