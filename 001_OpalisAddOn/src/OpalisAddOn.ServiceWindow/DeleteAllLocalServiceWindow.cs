@@ -1,18 +1,18 @@
 using System.Management;
-using Opalis.QuickIntegrationKit;
+using Microsoft.SystemCenter.Orchestrator.Integration;
 using smsclictr.automation;
 
 namespace OpalisAddOn.ServiceWindow
 {
-    [OpalisObject("DeleteAllLocalServiceWindows", Description = "Delelete all Service Windows defined in a local policy...")]
+    [Activity("DeleteAllLocalServiceWindows", Description = "Delelete all Service Windows defined in a local policy...")]
     public class DeleteAllLocalServiceWindow
     {
         // Input properties
-        [OpalisInput]
+        [ActivityInput]
         public string TargetComputer { set { targetComputer = value; } }
-        [OpalisInput(Optional = true)]
+        [ActivityInput(Optional = true)]
         public string UserName { set { userName = value; } }
-        [OpalisInput(Optional = true, PasswordProtected = true)]
+        [ActivityInput(Optional = true, PasswordProtected = true)]
         public string Password { set { password = value; } }
 
         private string targetComputer;
@@ -20,7 +20,7 @@ namespace OpalisAddOn.ServiceWindow
         private string password;
         private string serviceWindowGUID;
 
-        [OpalisMethod]
+        [ActivityMethod]
         public void Invoke()
         {   // Create Connection to SCCM Client
             SMSClient sccmClient; 

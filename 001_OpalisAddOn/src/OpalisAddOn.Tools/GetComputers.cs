@@ -1,18 +1,18 @@
-using Opalis.QuickIntegrationKit;
+using Microsoft.SystemCenter.Orchestrator.Integration;
 
 namespace OpalisAddOn.Tools
 {
-    [OpalisObject("Get ComputerList", Description = "Import computers from Computerlist", ShowInputs = true)]
-    public class GetComputers : IOpalisObject
+    [Activity("Get ComputerList", Description = "Import computers from Computerlist", ShowInputs = true)]
+    public class GetComputers : IActivity
     {
-        public void Design(IOpalisDesigner designer)
+        public void Design(IActivityDesigner designer)
         {
            
             designer.AddInput("Computer").WithComputerBrowser();
             designer.AddOutput("TargetComputers").AsString();
         }
 
-        public void Execute(IOpalisRequest request, IOpalisResponse response)
+        public void Execute(IActivityRequest request, IActivityResponse response)
         {
 
 

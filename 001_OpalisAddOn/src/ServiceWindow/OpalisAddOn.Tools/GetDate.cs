@@ -1,17 +1,17 @@
 using System;
-using Opalis.QuickIntegrationKit;
+using Microsoft.SystemCenter.Orchestrator.Integration;
 
 namespace OpalisAddOn.Tools
 {
-    [OpalisObject("Get Date", Description = "Get current Date", ShowInputs = true)]
-    public class GetDate: IOpalisObject
+    [Activity("Get Date", Description = "Get current Date", ShowInputs = true)]
+    public class GetDate: IActivity
     {
-        public void Design(IOpalisDesigner designer)
+        public void Design(IActivityDesigner designer)
         {
             designer.AddOutput("CurrentDate").AsDateTime();
         }
 
-        public void Execute (IOpalisRequest request, IOpalisResponse response)
+        public void Execute (IActivityRequest request, IActivityResponse response)
         {
             response.Publish("CurrentDate", System.DateTime.Now);
         }
