@@ -29,10 +29,12 @@ namespace OpalisAddOn.Properties
             designer.AddOutput("Agent Version").AsString().WithDescription("SCCM Agent Version");
             designer.AddOutput("HTTP Port").AsString().WithDescription("SCCM Agent HTTP Port");
             designer.AddOutput("Assigned MP").AsString().WithDescription("Assigned Management Point (always primary site)");
+            designer.AddOutput("Proxy MP").AsString().WithDescription("Proxy Management Point");
             designer.AddOutput("ServerLocatorPoint").AsString().WithDescription("ServerLocatorPoint");
             designer.AddOutput("Internet MP").AsString().WithDescription("Internet Management Point");
             designer.AddOutput("DNS Suffix").AsString().WithDescription("SCCM Agent DNS Suffix");
             designer.AddOutput("Cache Size").AsString().WithDescription("SCCM Agent Cache Size");
+            designer.AddOutput("Cache Path").AsString().WithDescription("SCCM Agent Cache Path");
             designer.AddOutput("GUID").AsString().WithDescription("SCCM Agent GUID");
 
             
