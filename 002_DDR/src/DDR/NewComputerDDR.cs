@@ -20,6 +20,15 @@ namespace OpalisAddOn.DDR
             designer.AddInput("TargetFile").WithFileBrowser();
             designer.AddInput("MAC Address").NotRequired();
             designer.AddInput("SMBIOS GUID").NotRequired();
+            designer.AddInput("AD Site Name").NotRequired();
+            designer.AddInput("Location").NotRequired();
+            designer.AddInput("OS").NotRequired();
+            designer.AddInput("Role").NotRequired();
+            designer.AddInput("SCS-BootGroup").NotRequired();
+            designer.AddInput("SCS-OSEdition").NotRequired();
+            designer.AddInput("SCS-MachineType").NotRequired();
+            designer.AddInput("SCS-AssetNumber").NotRequired();
+            designer.AddInput("SCS-DeviceType").NotRequired();
             designer.AddInput("CreateNewGUID").NotRequired().WithBooleanBrowser();
         }
 
