@@ -181,7 +181,11 @@ namespace sccmclictr.automation.functions.Client
 
         public int? HTTPPort
         {
-            get { return agent.HttpPort.Length == 0 ? (int?)null : int.Parse(agent.HttpPort); }
+            get
+            {
+                string port = agent.HttpPort;
+                return port.Length == 0 ? (int?)null : int.Parse(port);
+            }
             set { agent.HttpPort = value.ToString(); }
         }
 
@@ -237,7 +241,11 @@ namespace sccmclictr.automation.functions.Client
 
         public uint? CacheSize
         {
-            get { return agent.CacheSize.Length == 0 ? (uint?)null : uint.Parse(agent.CacheSize); }
+            get
+            {
+                string size = agent.CacheSize;
+                return size.Length == 0 ? (uint?)null : uint.Parse(size);
+            }
             set { agent.CacheSize = value.ToString(); }
         }
 
