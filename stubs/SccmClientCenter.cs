@@ -260,6 +260,25 @@ namespace sccmclictr.automation.functions.Client
         {
             connection.OnNamespace(@"ROOT\ccm\SoftMgmtAgent").DeleteAll("SELECT * FROM CacheInfoEx WHERE ReferenceCount = '0'");
         }
+
+        // Deletes every cache item.
+        public void CleanupAllCacheItems()
+        {
+            connection.OnNamespace(@"ROOT\ccm\SoftMgmtAgent").DeleteAll("SELECT * FROM CacheInfoEx");
+        }
+
+        // Deletes the cached updates: an update's ContentId is a GUID, a package's is its package ID.
+        public void CleanupCachedUpdates()
+        {
+            Guid contentId;
+            foreach (ManagementObject item in connection.OnNamespace(@"ROOT\ccm\SoftMgmtAgent").ExecuteQuery("SELECT * FROM CacheInfoEx"))
+            {
+                if (Guid.TryParse(Convert.ToString(item["ContentId"]), out contentId))
+                {
+                    item.Delete();
+                }
+            }
+        }
     }
 
     // Each action triggers one of the agent's schedules.

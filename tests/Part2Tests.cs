@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml.Linq;
 using Microsoft.SystemCenter.Orchestrator.Integration;
 using Xunit;
@@ -145,16 +146,17 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("Delete orphaned cached packages")]
-        [InlineData("Delete all cached packages")]
-        [InlineData("Delete cached updates")]
-        public void TheCacheActionsDeleteTheOrphanedItems(string action)
+        [InlineData("Delete orphaned cached packages", "ABC00002,0b7c2f5e-3d1a-4c8e-9f61-2a4d5e6f7a8b")]
+        [InlineData("Delete all cached packages", "")]
+        [InlineData("Delete cached updates", "ABC00001,ABC00002")]
+        public void TheCacheActionsDeleteTheirItems(string action, string left)
         {
             string computer = Clients.Make("TACACHE" + action.Length,
-                "<Instance Namespace='ROOT\\ccm\\SoftMgmtAgent' Class='CacheInfoEx' ContentId='orphan' ReferenceCount='0' />",
-                "<Instance Namespace='ROOT\\ccm\\SoftMgmtAgent' Class='CacheInfoEx' ContentId='used' ReferenceCount='1' />");
+                "<Instance Namespace='ROOT\\ccm\\SoftMgmtAgent' Class='CacheInfoEx' ContentId='ABC00001' ReferenceCount='0' />",
+                "<Instance Namespace='ROOT\\ccm\\SoftMgmtAgent' Class='CacheInfoEx' ContentId='ABC00002' ReferenceCount='1' />",
+                "<Instance Namespace='ROOT\\ccm\\SoftMgmtAgent' Class='CacheInfoEx' ContentId='0b7c2f5e-3d1a-4c8e-9f61-2a4d5e6f7a8b' ReferenceCount='1' />");
             Clients.Run(Part, "Trigger Agent Action", "TargetComputer=" + computer, "Action=" + action);
-            Assert.Equal("used", Assert.Single(Clients.Instances(computer, "CacheInfoEx")).Attribute("ContentId").Value);
+            Assert.Equal(left, string.Join(",", Clients.Instances(computer, "CacheInfoEx").Select(e => e.Attribute("ContentId").Value)));
         }
 
         [Fact]

@@ -137,10 +137,10 @@ namespace OpalisAddOn.TriggerActions
                     ccmCtr.Client.SWCache.CleanupOrphanedCacheItems();
                     break;
                 case "delete all cached packages":
-                    ccmCtr.Client.SWCache.CleanupOrphanedCacheItems();
+                    ccmCtr.Client.SWCache.CleanupAllCacheItems();
                     break;
                 case "delete cached updates":
-                    ccmCtr.Client.SWCache.CleanupOrphanedCacheItems();
+                    ccmCtr.Client.SWCache.CleanupCachedUpdates();
                     break;
                 case "update evaluation":
                     ccmCtr.Client.AgentActions.SoftwareUpdatesAgentAssignmentEvaluationCycle();
