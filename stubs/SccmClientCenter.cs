@@ -235,7 +235,7 @@ namespace sccmclictr.automation.functions.Client
 
         public SWCache(WMIProvider connection)
         {
-            this.connection = connection;
+            this.connection = connection.OnNamespace(@"ROOT\ccm\SoftMgmtAgent");
             agent = new SMSClient(connection);
         }
 
@@ -258,20 +258,20 @@ namespace sccmclictr.automation.functions.Client
         // Deletes the cache items that nothing uses.
         public void CleanupOrphanedCacheItems()
         {
-            connection.OnNamespace(@"ROOT\ccm\SoftMgmtAgent").DeleteAll("SELECT * FROM CacheInfoEx WHERE ReferenceCount = '0'");
+            connection.DeleteAll("SELECT * FROM CacheInfoEx WHERE ReferenceCount = '0'");
         }
 
         // Deletes every cache item.
         public void CleanupAllCacheItems()
         {
-            connection.OnNamespace(@"ROOT\ccm\SoftMgmtAgent").DeleteAll("SELECT * FROM CacheInfoEx");
+            connection.DeleteAll("SELECT * FROM CacheInfoEx");
         }
 
         // Deletes the cached updates: an update's ContentId is a GUID, a package's is its package ID.
         public void CleanupCachedUpdates()
         {
             Guid contentId;
-            foreach (ManagementObject item in connection.OnNamespace(@"ROOT\ccm\SoftMgmtAgent").ExecuteQuery("SELECT * FROM CacheInfoEx"))
+            foreach (ManagementObject item in connection.ExecuteQuery("SELECT * FROM CacheInfoEx"))
             {
                 if (Guid.TryParse(Convert.ToString(item["ContentId"]), out contentId))
                 {
