@@ -18,7 +18,6 @@ namespace OpalisAddOn.ServiceWindow
         private string targetComputer;
         private string userName;
         private string password;
-        private string serviceWindowGUID;
 
         [ActivityMethod]
         public void Invoke()
@@ -41,9 +40,9 @@ namespace OpalisAddOn.ServiceWindow
 
 
             // Loop through the results and delete each service window
-            foreach (ManagementObject sql_results in searchResults)
+            foreach (ManagementObject sccmSW in searchResults)
             {
-                sql_results.Delete();
+                sccmSW.Delete();
             }
         }
 

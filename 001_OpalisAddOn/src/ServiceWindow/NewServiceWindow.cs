@@ -38,7 +38,7 @@ namespace OpalisAddOn.ServiceWindow
                 smsclictr.automation.SMSClient sccmClient;
                 if (request.Inputs.Contains("StartDate"))
                 {
-                    System.IFormatProvider culture = System.Globalization.CultureInfo.CurrentCulture;;
+                    System.IFormatProvider culture = System.Globalization.CultureInfo.CurrentCulture;
                     if ((request.Inputs["StartDate"].AsString().Contains("AM")) |
                         (request.Inputs["StartDate"].AsString().Contains("PM")))
                     {
