@@ -105,7 +105,7 @@ namespace OpalisAddOn.DDR
             {
                 DDRData.DDRAddString("SCS-DeviceType", request.Inputs["SCS-DeviceType"].AsString(), 64, sccmclictr.automation.DDRFile.DDRPropertyFlagsEnum.None);
             }
-            DDRData.DDRAddDateTime("SCS-RequestTimeStamp", DateTime .Now, sccmclictr.automation.DDRFile.DDRPropertyFlagsEnum.None);
+            DDRData.DDRAddDateTime("SCS-RequestTimeStamp", DateTime.Now, sccmclictr.automation.DDRFile.DDRPropertyFlagsEnum.None);
              
             //write to file
             DDRData.DDRWrite(request.Inputs["TargetFile"].AsString());

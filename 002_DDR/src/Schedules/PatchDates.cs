@@ -106,8 +106,7 @@ namespace OpalisAddOn.Schedules
                 }  else {
                     if (DateTime.Compare(new DateTime(DateTime.Now.Year,DateTime.Now.Month,DateTime.Now.Day), new DateTime(difTargetDate.Year,difTargetDate.Month,difTargetDate.Day)) > 0) {
                         response.Publish("Date_isPast", true);
-                        DateTime tempTargetDate = targetDate;
-                        tempTargetDate = tempTargetDate.AddMonths(1);
+                        DateTime tempTargetDate = targetDate.AddMonths(1);
                         response.Publish("Date_TargetNext", TargetDate(PatchDay(tempTargetDate.Year, tempTargetDate.Month, tempTargetDate.Hour, tempTargetDate.Minute, tempTargetDate.Second), request.Inputs["Occurence"].AsString(), request.Inputs["Weekday"].AsString()));
                         
                     } else {
@@ -123,8 +122,7 @@ namespace OpalisAddOn.Schedules
 
 
             if (DateTime.Compare(new DateTime(DateTime.Now.Year,DateTime.Now.Month,DateTime.Now.Day), new DateTime(targetDate.Year,targetDate.Month,targetDate.Day)) > 0) {
-                DateTime nextMonth = targetDate;
-                nextMonth = nextMonth.AddMonths(1);
+                DateTime nextMonth = targetDate.AddMonths(1);
                 response.Publish("Date_PatchdayNext", PatchDay(nextMonth.Year, nextMonth.Month, nextMonth.Hour, nextMonth.Minute, nextMonth.Second));
             } else {
                 
@@ -138,8 +136,7 @@ namespace OpalisAddOn.Schedules
         // get the Patchday of the current month
         public static DateTime PatchDay()
         {
-            DateTime targetDate = DateTime.Now;
-            return PatchDay(targetDate.Year, DateTime.Now.Month, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second);
+            return PatchDay(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second);
 
         }
 

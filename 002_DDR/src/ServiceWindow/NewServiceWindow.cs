@@ -104,7 +104,7 @@ namespace OpalisAddOn.ServiceWindow
                 string serviceWindowGUID = ccmCtr.Client.RequestedConfig.CreateServiceWindow(oServiceWindow.ScheduleID, 6);
 
                 //return the GUID of the created service window
-                response.Publish("ServiceWindowGUID", serviceWindowGUID.ToString());
+                response.Publish("ServiceWindowGUID", serviceWindowGUID);
                
 
             }
